@@ -1,5 +1,5 @@
 // Stand-in for the remote data service: Mono's WCF host sends faults without RelatesTo, so
-// Microsoft's client never matches them to its call. This handler builds the fault with it.
+// Microsoft's client never matches them to its call. This handler builds each fault with it.
 using System;
 using System.Collections.ObjectModel;
 using System.ServiceModel;
@@ -27,8 +27,9 @@ namespace KNmRtilaWCF
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            var falla = error as FaultException ?? new FaultException(error.Message);
-            fault = Message.CreateMessage(version, falla.CreateMessageFault(), falla.Action ?? "http://schemas.microsoft.com/net/2005/12/windowscommunicationfoundation/dispatcher/fault");
+            // Mono cannot write a fault code without a name, which a FaultException(string) has.
+            var falla = MessageFault.CreateFault(new FaultCode("Receiver", "http://www.w3.org/2003/05/soap-envelope"), error.Message);
+            fault = Message.CreateMessage(version, falla, "http://schemas.microsoft.com/net/2005/12/windowscommunicationfoundation/dispatcher/fault");
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
     }
