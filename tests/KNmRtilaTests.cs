@@ -43,6 +43,7 @@ namespace KNmRtilaBD.Tests
             Assert.Equal(new object[] { "Ana", "Luis" }, registros);
             Assert.Equal(2, recsOut);
             Assert.Equal(new object[] { "SELECT", new object[] { "p" } }, ownerData);
+            Assert.Equal("", parametros);
         }
 
         [Fact]
@@ -166,7 +167,6 @@ namespace KNmRtilaBD.Tests
             object parametros = DBNull.Value;
             knmRtila.AS_GetRecords("FORMA", -1, out _, 0, null, ref parametros, ref ownerData);
             Assert.Equal(new object[] { "", new object[] { "" } }, ownerData);
-            Assert.Equal("", parametros);
             Assert.Equal(new object[] { "FORMA", "" }, knmRtila.AS_DataRequest("FORMA", DBNull.Value));
             knmRtila.Generic(DBNull.Value, out var pDataOUT);
             Assert.Equal(new object[] { "ana", "", "" }, pDataOUT);
