@@ -15,10 +15,23 @@ namespace KNmRtilaWCF
     {
         private const string Espacio = "http://kactus";
         private OperationDescription operacion;
+        /// <summary>
+        /// One serializer a part, made once: the in and ref parameters, the return value (null for
+        /// void) and the out and ref parameters, each in order.
+        /// </summary>
+        private DataContractSerializer[] entradas;
+        private DataContractSerializer resultado;
+        private DataContractSerializer[] salidas;
 
         public void ApplyDispatchBehavior(OperationDescription operationDescription, DispatchOperation dispatchOperation)
         {
             operacion = operationDescription;
+            var metodo = operationDescription.SyncMethod;
+            var parametros = metodo.GetParameters();
+            entradas = parametros.Where(p => !p.IsOut).Select(Serializador).ToArray();
+            if (metodo.ReturnType != typeof(void))
+                resultado = Serializador(metodo.ReturnType, operacion.Name + "Result");
+            salidas = parametros.Where(p => p.ParameterType.IsByRef).Select(Serializador).ToArray();
             dispatchOperation.Formatter = this;
         }
 
@@ -26,9 +39,10 @@ namespace KNmRtilaWCF
         public void ApplyClientBehavior(OperationDescription operationDescription, ClientOperation clientOperation) { }
         public void Validate(OperationDescription operationDescription) { }
 
-        private static Type Tipo(ParameterInfo parametro)
+        private static DataContractSerializer Serializador(ParameterInfo parametro)
         {
-            return parametro.ParameterType.IsByRef ? parametro.ParameterType.GetElementType() : parametro.ParameterType;
+            var tipo = parametro.ParameterType.IsByRef ? parametro.ParameterType.GetElementType() : parametro.ParameterType;
+            return Serializador(tipo, parametro.Name);
         }
 
         private static DataContractSerializer Serializador(Type tipo, string nombre)
@@ -40,38 +54,35 @@ namespace KNmRtilaWCF
         {
             var lector = message.GetReaderAtBodyContents();
             lector.ReadStartElement(operacion.Name, Espacio);
-            var entradas = operacion.SyncMethod.GetParameters().Where(p => !p.IsOut).ToArray();
             for (var i = 0; i < entradas.Length; i++)
-                parameters[i] = Serializador(Tipo(entradas[i]), entradas[i].Name).ReadObject(lector);
+                parameters[i] = entradas[i].ReadObject(lector);
         }
 
         public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
         {
-            return Message.CreateMessage(messageVersion, operacion.Messages[1].Action, new Respuesta(operacion, parameters, result));
+            return Message.CreateMessage(messageVersion, operacion.Messages[1].Action, new Respuesta(this, parameters, result));
         }
 
         private class Respuesta : BodyWriter
         {
-            private readonly OperationDescription operacion;
-            private readonly object[] salidas;
-            private readonly object resultado;
+            private readonly FormateadorObjetos formateador;
+            private readonly object[] valores;
+            private readonly object valorResultado;
 
-            public Respuesta(OperationDescription operacion, object[] salidas, object resultado) : base(true)
+            public Respuesta(FormateadorObjetos formateador, object[] valores, object valorResultado) : base(true)
             {
-                this.operacion = operacion;
-                this.salidas = salidas;
-                this.resultado = resultado;
+                this.formateador = formateador;
+                this.valores = valores;
+                this.valorResultado = valorResultado;
             }
 
             protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
             {
-                writer.WriteStartElement(operacion.Name + "Response", Espacio);
-                var metodo = operacion.SyncMethod;
-                if (metodo.ReturnType != typeof(void))
-                    Serializador(metodo.ReturnType, operacion.Name + "Result").WriteObject(writer, resultado);
-                var parametros = metodo.GetParameters().Where(p => p.ParameterType.IsByRef).ToArray();
-                for (var i = 0; i < parametros.Length; i++)
-                    Serializador(Tipo(parametros[i]), parametros[i].Name).WriteObject(writer, salidas[i]);
+                writer.WriteStartElement(formateador.operacion.Name + "Response", Espacio);
+                if (formateador.resultado != null)
+                    formateador.resultado.WriteObject(writer, valorResultado);
+                for (var i = 0; i < formateador.salidas.Length; i++)
+                    formateador.salidas[i].WriteObject(writer, valores[i]);
                 writer.WriteEndElement();
             }
         }
