@@ -62,13 +62,10 @@ namespace KNmRtilaBD
                     return DBNull.Value;
                 return Result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException timeoutEx)
             {
-                InicializaServer();
-                var Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null)
-                    return DBNull.Value;
-                return Result;
+                // The service may already have applied the batch, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -489,8 +486,8 @@ namespace KNmRtilaBD
             }
         }
         /// <summary>
-        /// Retries once after a communication error or a timeout. The input cast is repeated inside
-        /// each handler because the variable from the try block is not in scope there.
+        /// Retries once after a communication error. The input cast is repeated inside the handler
+        /// because the variable from the try block is not in scope there.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -515,14 +512,10 @@ namespace KNmRtilaBD
                 pDataOUT = oDataOUT;
                 return Result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException timeoutEx)
             {
-                InicializaServer();
-                var oDataIN = (object[])pDataIN;
-                object[] oDataOUT;
-                var Result = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
-                pDataOUT = oDataOUT;
-                return Result;
+                // The service may already have run the statement, so it is not run again.
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

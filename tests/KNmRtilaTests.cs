@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -216,6 +218,31 @@ namespace KNmRtilaBD.Tests
             Assert.Equal(0, knmRtila.ProgramLogin(new object[] { "ana", "secreto" }, out var dataOut, out var txtError));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(txtError);
+        }
+
+        [Fact]
+        public void A_timed_out_change_is_not_sent_again()
+        {
+            using var servicio = new Servicio();
+            using var lote = servicio.Conectar();
+            using var sentencia = servicio.Conectar();
+            AcortarEspera(lote);
+            AcortarEspera(sentencia);
+            servicio.Detener();
+            object ownerData = "";
+            var e = Assert.Throws<COMException>(() => lote.AS_ApplyUpdates("UNAVEZ", new object[] { 1, 2 }, 0, out _, ref ownerData));
+            Assert.Equal(typeof(TimeoutException).FullName + Inactividad, e.Message);
+            e = Assert.Throws<COMException>(() => sentencia.EjecutarSQL(new object[] { "UPDATE t SET n = n + 1" }, out _, out _));
+            Assert.Equal(typeof(TimeoutException).FullName + "  " + Inactividad, e.Message);
+        }
+
+        /// <summary>
+        /// Gives the bridge's channel half a second for each call instead of the binding's minute.
+        /// </summary>
+        private static void AcortarEspera(KNmRtila knmRtila)
+        {
+            var com = (IContextChannel)typeof(KNmRtila).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(knmRtila);
+            com.OperationTimeout = TimeSpan.FromMilliseconds(500);
         }
 
         [Fact]

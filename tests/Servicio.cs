@@ -62,6 +62,16 @@ namespace KNmRtilaBD.Tests
                 throw new TimeoutException("The stand-in of the data service did not start on port " + Puerto);
         }
 
+        /// <summary>
+        /// Stops the stand-in with SIGSTOP: its connections stay open, and the requests that reach
+        /// it wait unread until their callers time out.
+        /// </summary>
+        public void Detener()
+        {
+            using var kill = Process.Start("kill", new[] { "-STOP", proceso.Id.ToString() });
+            kill.WaitForExit();
+        }
+
         public KNmRtila Conectar()
         {
             var knmRtila = new KNmRtila();
