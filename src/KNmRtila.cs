@@ -543,12 +543,15 @@ namespace KNmRtilaBD
         }
         /// <summary>
         /// Stores the arguments for later reconnects and opens a new channel through
-        /// ServiceWrapper. The old channel is replaced without being closed.
+        /// ServiceWrapper. The old channel is aborted, because after a dropped connection or a
+        /// timeout it is faulted and cannot be closed.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             var discoveryProxy = new ServiceWrapper<KNmRtilaBD.ServiceReference.IKNmRtilaWCF>(valueA, valueB);
             com = discoveryProxy.Channel;
         }
