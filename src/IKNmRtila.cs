@@ -13,7 +13,7 @@ namespace KNmRtilaBD
         /// <summary>
         /// Must be called first, because it creates the channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         /// <summary>
         /// A return value of 1 is treated as a failed login when the bridge reconnects.

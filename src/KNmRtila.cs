@@ -31,8 +31,8 @@ namespace KNmRtilaBD
         /// Connection arguments are kept here so that InicializaServer can rebuild the channel with
         /// them.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         /// <summary>
         /// Forwards an update batch. A null result comes back as DBNull.Value so the COM caller
         /// always gets a variant it can test.
@@ -534,7 +534,7 @@ namespace KNmRtilaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // If the replayed login returns 1, the retry is abandoned and the service's error text
             // is thrown. A dropped connection during this login returns 0, so the original call is
             // retried anyway.
@@ -546,13 +546,13 @@ namespace KNmRtilaBD
         /// ServiceWrapper. The old channel is aborted, because after a dropped connection or a
         /// timeout it is faulted and cannot be closed.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            var discoveryProxy = new ServiceWrapper<KNmRtilaBD.ServiceReference.IKNmRtilaWCF>(valueA, valueB);
+            var discoveryProxy = new ServiceWrapper<KNmRtilaBD.ServiceReference.IKNmRtilaWCF>(servidor, puerto);
             com = discoveryProxy.Channel;
         }
         void OnChannelFaulted(object sender, EventArgs e)
