@@ -439,8 +439,7 @@ namespace KNmRtilaBD
             try
             {
                 var oDataIN = (object[])pDataIN;
-                var Result = com.GenerarRMT(oDataIN);
-                return Result;
+                return com.GenerarRMT(oDataIN);
             }
             catch (System.ServiceModel.FaultException webEx)
             {
@@ -552,8 +551,7 @@ namespace KNmRtilaBD
             g_puerto = puerto;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            var discoveryProxy = new ServiceWrapper<KNmRtilaBD.ServiceReference.IKNmRtilaWCF>(servidor, puerto);
-            com = discoveryProxy.Channel;
+            com = new ServiceWrapper<KNmRtilaBD.ServiceReference.IKNmRtilaWCF>(servidor, puerto).Channel;
         }
         void OnChannelFaulted(object sender, EventArgs e)
         {
