@@ -65,7 +65,7 @@ namespace KNmRtilaBD
             catch (System.TimeoutException timeoutEx)
             {
                 // The service may already have applied the batch, so it is not sent again.
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -160,9 +160,8 @@ namespace KNmRtilaBD
             }
             catch (System.TimeoutException timeoutEx)
             {
-                // Message is the inactivity text, not the exception's own message. The caller sees
-                // the type name and then that text, with no separator.
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                // The caller sees the type name and then the inactivity text, with no separator.
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -188,7 +187,7 @@ namespace KNmRtilaBD
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -213,7 +212,7 @@ namespace KNmRtilaBD
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -238,7 +237,7 @@ namespace KNmRtilaBD
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -266,7 +265,7 @@ namespace KNmRtilaBD
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception e)
@@ -344,11 +343,11 @@ namespace KNmRtilaBD
             }
             catch (System.ServiceModel.CommunicationException commEx)
             {
-                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -371,11 +370,11 @@ namespace KNmRtilaBD
             }
             catch (System.ServiceModel.CommunicationException commEx)
             {
-                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -395,11 +394,11 @@ namespace KNmRtilaBD
             }
             catch (System.ServiceModel.CommunicationException commEx)
             {
-                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -422,11 +421,11 @@ namespace KNmRtilaBD
             }
             catch (System.ServiceModel.CommunicationException commEx)
             {
-                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -447,11 +446,11 @@ namespace KNmRtilaBD
             }
             catch (System.ServiceModel.CommunicationException commEx)
             {
-                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -472,11 +471,11 @@ namespace KNmRtilaBD
             }
             catch (System.ServiceModel.CommunicationException commEx)
             {
-                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(commEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException timeoutEx)
             {
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -514,7 +513,7 @@ namespace KNmRtilaBD
             catch (System.TimeoutException timeoutEx)
             {
                 // The service may already have run the statement, so it is not run again.
-                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(timeoutEx.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -525,7 +524,7 @@ namespace KNmRtilaBD
         /// <summary>
         /// This text is reported for timeouts and for dropped connections that are not retried.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KNmRtila() { }
         /// <summary>
         /// Rebuilds the channel with the saved connection arguments, then repeats the saved login.
