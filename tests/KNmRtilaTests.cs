@@ -9,13 +9,13 @@ using Xunit;
 namespace KNmRtilaBD.Tests
 {
     /// <summary>
-    /// One test a job of the bridge, each through KNmRtila against one running stand-in.
+    /// One test for each call of the bridge, each through KNmRtila against one running stand-in.
     /// </summary>
-    public class KNmRtilaJobs : IClassFixture<Servicio>
+    public class KNmRtilaCalls : IClassFixture<Servicio>
     {
         private readonly Servicio servicio;
 
-        public KNmRtilaJobs(Servicio servicio)
+        public KNmRtilaCalls(Servicio servicio)
         {
             this.servicio = servicio;
         }
@@ -190,7 +190,8 @@ namespace KNmRtilaBD.Tests
     }
 
     /// <summary>
-    /// A dropped connection: the stand-in is killed and started again on the same port.
+    /// A dropped connection (the stand-in killed and started again on the same port) and calls that
+    /// time out (the stand-in stopped).
     /// </summary>
     public class KNmRtilaReconnection
     {
